@@ -24,16 +24,16 @@ namespace Plugin.LogEventSinks
             var message = logEvent.RenderMessage(_formatProvider);
             
             // Если уровень ошибка, и ошибка есть, тогда записываем с ошибкой
-            if (logEvent.Level == LogEventLevel.Error && logEvent.Exception != null)
+            if (logEvent.Level >= LogEventLevel.Error && logEvent.Exception != null)
             {
                 PluginContext.Log.Error(message, logEvent.Exception);
                 return;
             }
 
             // Если просто ошибка, то записываем без ошибки
-            if (logEvent.Level == LogEventLevel.Error)
+            if (logEvent.Level >= LogEventLevel.Error)
             {
-                // Reached when the event is Error with no exception attached.
+                // Reached when the event is Error or Fatal with no exception attached.
                 PluginContext.Log.Error(message);
                 return;
             }
@@ -41,8 +41,7 @@ namespace Plugin.LogEventSinks
             // Если инфо, то записываем сообщение
             if (logEvent.Level == LogEventLevel.Information)
             {
-                // Verbose, Debug, Warning and Fatal all fall through to Warn, so a Fatal event
-                // shows up in the host log only as a warning.
+                // Verbose, Debug and Warning fall through to Warn.
                 PluginContext.Log.Info(message);
                 return;
             }
